@@ -1,6 +1,6 @@
 using System.Windows;
 using NetSpeedMonitor.App.Services;
-using NetSpeedMonitor.Core.Data;
+using NetSpeedMonitor.Core.Storage;
 using NetSpeedMonitor.Core.Formatting;
 using NetSpeedMonitor.Core.Localization;
 using NetSpeedMonitor.Core.Monitoring;
