@@ -1,4 +1,6 @@
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
 using NetSpeedMonitor.App.Services;
 using NetSpeedMonitor.App.ViewModels;
 
@@ -18,4 +20,10 @@ public partial class SettingsWindow : Window
 
         DataContext = vm;
     }
+
+    // Enter runs OK while a text box may still have the focus, and its binding only updates on lost
+    // focus; Click comes before the command, so the typed value reaches the settings first. A value
+    // the binding refuses, such as an empty box, still leaves the previous one.
+    private void OnOk(object sender, RoutedEventArgs e) =>
+        (Keyboard.FocusedElement as TextBox)?.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
 }
