@@ -136,9 +136,9 @@ public partial class WidgetWindow : Window
         // Measure the widest realistic speed ("↓ 888.8 MB/s") with WPF text metrics so the column can
         // be wide enough to hold it without ever truncating.
         var dpi = VisualTreeHelper.GetDpi(this);
-        // With precision 2 and bits the sample is "8.88 Mbps"; with precision 0 and bytes it is
-        // "888 MB/s". Eights are used as the widest digits.
-        var sample = (s.Precision > 0 ? "8." + new string('8', s.Precision) : "888") + " " +
+        // With precision 2 and bits the sample is "888.88 Mbps"; with precision 0 and bytes it is
+        // "888 MB/s". Eights are used as the widest digits, and three integer digits cover "88.8".
+        var sample = "888" + (s.Precision > 0 ? "." + new string('8', s.Precision) : "") + " " +
                      (s.Unit == "bits" ? "Mbps" : "MB/s");
         // Both columns use the download width, so up and down values line up.
         var measured = MeasureText("↓ " + sample, dpi.PixelsPerDip);
