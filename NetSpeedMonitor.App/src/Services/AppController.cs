@@ -237,8 +237,8 @@ public sealed class AppController : IDisposable
                 {
                     // Without the notification area, a fixed 190 px reserve from the right edge
                     // stands in for it.
-                    int soleStart = haveStatus ? tnr.Left : tbr.Right - 190;
-                    x = soleStart - w - 4;
+                    int notifyStart = haveStatus ? tnr.Left : tbr.Right - 190;
+                    x = notifyStart - w - 4;
                     // The widget never starts left of the taskbar, even when it is wider than the
                     // room left.
                     x = Math.Max(x, tbr.Left);
@@ -249,16 +249,16 @@ public sealed class AppController : IDisposable
                     x = tbr.Left + (tbr.Width - w) / 2;
                     // Vertical taskbars reserve 140 px from the bottom when the notification area
                     // is not found.
-                    int barStart = haveStatus ? tnr.Top : tbr.Bottom - 140;
-                    y = barStart - h - 4;
+                    int notifyStart = haveStatus ? tnr.Top : tbr.Bottom - 140;
+                    y = notifyStart - h - 4;
                     y = Math.Max(y, tbr.Top);
                 }
             }
         }
 
         // Busy, Direct3D fullscreen and presentation mode hide the widget.
-        if (Native.SHQueryUserNotificationState(out int qas) == 0
-            && qas is Native.QUNS_PRESENTATION_MODE or Native.QUNS_BUSY
+        if (Native.SHQueryUserNotificationState(out int notificationState) == 0
+            && notificationState is Native.QUNS_PRESENTATION_MODE or Native.QUNS_BUSY
                   or Native.QUNS_RUNNING_D3D_FULL_SCREEN)
             fullscreen = true;
 
