@@ -380,8 +380,7 @@ public sealed class AppController : IDisposable
 
     public void ShowAbout()
     {
-        var about = new AboutWindow();
-        about.ShowDialog();
+        new AboutWindow().ShowDialog();
     }
 
     public void ResetStatistics()
@@ -413,14 +412,12 @@ public sealed class AppController : IDisposable
         foreach (var e in MenuEntries)
         {
             if (e.SeparatorBefore) menu.Items.Add(new Separator());
-            // Copies the delegate into a local so each click handler captures its own entry.
-            var action = e.Action;
             var item = new MenuItem
             {
                 Header = e.Text(),
                 IsChecked = e.IsChecked?.Invoke() ?? false,
             };
-            item.Click += (_, _) => action();
+            item.Click += (_, _) => e.Action();
             menu.Items.Add(item);
         }
         return menu;

@@ -51,8 +51,7 @@ public partial class WidgetWindow : Window
         exStyle &= ~Native.WS_EX_APPWINDOW;
         Native.SetWindowLong(Handle, Native.GWL_EXSTYLE, exStyle);
 
-        var src = HwndSource.FromHwnd(Handle);
-        src?.AddHook(WndProc);
+        HwndSource.FromHwnd(Handle)?.AddHook(WndProc);
     }
 
     private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
