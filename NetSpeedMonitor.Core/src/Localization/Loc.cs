@@ -48,8 +48,8 @@ public sealed class Loc : INotifyPropertyChanged
             "fr" => 2,
             _ => FromSystem()
         };
-        // Skips only when nothing is subscribed yet is false; with no subscribers the index is
-        // still set, so an early call isn't lost.
+        // An unchanged language is skipped only once something is subscribed; before that the
+        // index is still set, so an early call isn't lost.
         if (next == _lang && PropertyChanged != null) return;
         _lang = next;
         // "Item[]" tells bindings that every indexer value changed, refreshing all localized
